@@ -297,6 +297,17 @@ namespace Allador.Data.Common
         //////////////////////////////////////////////////////////////////////
 
         /// <summary>
+        /// Registers with DbProviderFactories the three providers that this library is built
+        /// against; OleDb by its type name, because its factory instance is null off Windows.
+        /// </summary>
+        static CDbObjectFactory()
+        {
+            DbProviderFactories.RegisterFactory("System.Data.SqlClient", SqlClientFactory.Instance);
+            DbProviderFactories.RegisterFactory("System.Data.Odbc", OdbcFactory.Instance);
+            DbProviderFactories.RegisterFactory("System.Data.OleDb", typeof(OleDbFactory).AssemblyQualifiedName);
+        }
+
+        /// <summary>
         /// Public class constructor;
         /// </summary>
         public CDbObjectFactory() { }

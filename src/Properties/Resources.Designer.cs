@@ -167,7 +167,7 @@ namespace Allador.Data.Common.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The combination {0}={1} and {2}={3} is not allowed..
+        ///   Looks up a localized string similar to The argument &apos;{0}&apos; is not allowed..
         /// </summary>
         internal static string IDS_INVALID_ARGUMENT {
             get {
