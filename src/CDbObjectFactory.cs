@@ -1157,7 +1157,7 @@ namespace Allador.Data.Common
                                                GetDbKeyword(DbKeyword.eCurrentUser, Database));
             else if (Database == DatabaseProduct.eDb2)
                 sSelectCommand = String.Format("SELECT {0} FROM sysibm.sysdummy1;",
-                                               GetDbKeyword(DbKeyword.eSystemUser, Database));
+                                               GetDbKeyword(DbKeyword.eCurrentUser, Database));
             else if (Database == DatabaseProduct.eMsAccess)
                 return "ACCESS";
             else

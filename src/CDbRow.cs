@@ -671,8 +671,8 @@ using Properties = Allador.Data.Common.Properties;
         }
 
         public String GetDeleteStatement() {
-            // DELETE without FROM is accepted by SQL Server and Oracle.
-            return String.Format("DELETE {0} WHERE {1}", TableName, m_DbKey.GetSqlWhereClause(TableName, DbObjectFactory.Database));
+            // DELETE FROM is accepted by every supported product.
+            return String.Format("DELETE FROM {0} WHERE {1}", TableName, m_DbKey.GetSqlWhereClause(TableName, DbObjectFactory.Database));
         }
         #endregion
 

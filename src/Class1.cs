@@ -1351,16 +1351,16 @@ namespace Allador.Data.Common
         {
             DateTime temp = (DateTime)m_Value;
             if (m_eDateTimeFormat == DtFormat.eShortDateOnly)
-                return string.Format("CONVERT(datetime, '{0:D2}.{1:D2}.{2:D4}', 104)",
+                return string.Format("STR_TO_DATE('{0:D2}.{1:D2}.{2:D4}', '%d.%m.%Y')",
                     temp.Day, temp.Month, temp.Year);
             else if (m_eDateTimeFormat == DtFormat.eShortTimeOnly)
-                return string.Format("CONVERT(datetime, '{0:D2}:{1:D2}:{2:D2}', 104)",
+                return string.Format("STR_TO_DATE('{0:D2}:{1:D2}:{2:D2}', '%H:%i:%s')",
                     temp.Hour, temp.Minute, temp.Second);
             else if (m_eDateTimeFormat == DtFormat.eShortDateTimeExact)
-                return string.Format("CONVERT(datetime, '{0:D2}.{1:D2}.{2:D4} {3:D2}:{4:D2}:{5:D2}.{6:D3}', 104)",
+                return string.Format("STR_TO_DATE('{0:D2}.{1:D2}.{2:D4} {3:D2}:{4:D2}:{5:D2}.{6:D3}', '%d.%m.%Y %H:%i:%s.%f')",
                  temp.Day, temp.Month, temp.Year, temp.Hour, temp.Minute, temp.Second, temp.Millisecond);
             else
-                return string.Format("CONVERT(datetime, '{0:D2}.{1:D2}.{2:D4} {3:D2}:{4:D2}:{5:D2}', 104)",
+                return string.Format("STR_TO_DATE('{0:D2}.{1:D2}.{2:D4} {3:D2}:{4:D2}:{5:D2}', '%d.%m.%Y %H:%i:%s')",
                     temp.Day, temp.Month, temp.Year, temp.Hour, temp.Minute, temp.Second);
         }
 
