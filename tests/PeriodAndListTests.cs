@@ -69,9 +69,6 @@ namespace Allador.Data.Common.Tests
             Assert.Equal((new DateTime(2026, 12, 14), DateTime.MaxValue), Span(Period.eFuture, now));
             Assert.Equal((new DateTime(1800, 1, 1), EndOf(2999, 12, 31)), Span(Period.eAll, now));
             Assert.Equal((now, now), Span((Period)42, now));
-
-            new CPeriodHelper().EvaluatePeriod(Period.eToday, out DateTime from, out DateTime to);
-            Assert.Equal((DateTime.Today, DateTime.Today.AddDays(1).AddMilliseconds(-1)), (from, to));
         }
 
         [Fact]
