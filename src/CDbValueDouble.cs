@@ -325,6 +325,10 @@ namespace Allador.Data.Common
 			retVal.AttributeName = AttributeName;
 			retVal.Value = Value;
 			retVal.Nullable = Nullable;
+			retVal.m_nPrecision = m_nPrecision;
+			retVal.m_sFormatString = m_sFormatString;
+			retVal.m_dMinValue = m_dMinValue;
+			retVal.m_dMaxValue = m_dMaxValue;
 
 			return retVal;
 		}

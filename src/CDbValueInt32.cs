@@ -250,6 +250,8 @@ namespace Allador.Data.Common
 			retVal.AttributeName = AttributeName;
 			retVal.Value = Value;
 			retVal.Nullable = Nullable;
+			retVal.m_nMinValue = m_nMinValue;
+			retVal.m_nMaxValue = m_nMaxValue;
 
 			return retVal;
 		}

@@ -249,6 +249,8 @@ namespace Allador.Data.Common
 			retVal.AttributeName = AttributeName;
 			retVal.Value = Value;
 			retVal.Nullable = Nullable;
+			retVal.m_nMinLength = m_nMinLength;
+			retVal.m_nMaxLength = m_nMaxLength;
 
 			return retVal;
 		}

@@ -61,10 +61,9 @@ namespace Allador.Data.Common
         public static string ListToQuotedString(List<string> stringValues, char cSeparator)
         {
             StringBuilder sb = new StringBuilder();
-            // Values are quoted but embedded quotes are not escaped, unlike
-            // CDbValueString.GetSqlString.
+            // Values are quoted and embedded quotes are doubled, as in CDbValueString.GetSqlString.
             foreach (string s in stringValues)
-                sb.Append("'" + s + "'" + cSeparator + ' ');
+                sb.Append("'" + s.Replace("'", "''") + "'" + cSeparator + ' ');
 
             if (sb.Length > 2)
                 sb.Remove(sb.Length - 2, 2);

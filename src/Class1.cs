@@ -402,9 +402,13 @@ namespace Allador.Data.Common
             // check that string is convertible to the internal data type
             if (m_sDataType == "System.Boolean")
             {
-                // Only "0" maps to false. Every other string, including an empty string on a
-                // nullable value, becomes true.
-                objRetVal = ((sValue == "0") ? false : true);
+                // "True" and "False" are read as words; otherwise only "0" maps to false, and every
+                // other string, including an empty string on a nullable value, becomes true.
+                bool bValue;
+                if (bool.TryParse(sValue, out bValue))
+                    objRetVal = bValue;
+                else
+                    objRetVal = ((sValue == "0") ? false : true);
             }
             else if (m_sDataType == "System.Int32")
             {
@@ -526,7 +530,8 @@ namespace Allador.Data.Common
                     sRetVal = System.Convert.ToInt16(m_Value).ToString();
                 }
                 else
-                    sRetVal = m_Value.ToString();
+                    // Numbers are written with the invariant culture, so a double keeps its point.
+                    sRetVal = System.Convert.ToString(m_Value, System.Globalization.CultureInfo.InvariantCulture);
             }
 
             return sRetVal;
@@ -573,7 +578,9 @@ namespace Allador.Data.Common
         /// <returns>Where clause for this db value</returns>
         public string GetSqlWhereClause(CDbObjectFactory.DatabaseProduct dbProduct)
         {
-            // A null value gives "name = null", which is built from GetSqlString.
+            // A null value gives "name IS NULL", because "= null" never matches in SQL.
+            if (m_Value == null)
+                return (m_sAttributeName + " IS NULL");
             return (m_sAttributeName + " = " + GetSqlString(dbProduct));
         }
 
@@ -933,10 +940,9 @@ namespace Allador.Data.Common
         {
             if (value == null)
                 return Nullable;
-            // DBNull on a nullable value falls through and fails the bool and int parse, so this
-            // method returns false for it.
-            if ((value.GetType() == typeof(DBNull)) && (!Nullable))
-                return false;
+            // DBNull is accepted exactly when the value is nullable, as the Value setter does.
+            if (value.GetType() == typeof(DBNull))
+                return Nullable;
             if (value.GetType() == typeof(bool))
                 return true;
             try
@@ -1426,11 +1432,13 @@ namespace Allador.Data.Common
         public override object Clone()
         {
             // The clone first becomes nullable so that copying a null Value cannot throw, and only
-            // then takes the source's Nullable flag. MinValue and MaxValue are not copied, so the
-            // clone checks the copied value against the static bounds as they stand now.
+            // then takes the source's Nullable flag. MinValue and MaxValue are copied before the
+            // value, so the clone checks it against the source's bounds.
             CDbValueDateTime clone = new CDbValueDateTime();
             clone.Nullable = true;
             clone.m_eDateTimeFormat = this.m_eDateTimeFormat;
+            clone.m_dtMinValue = this.m_dtMinValue;
+            clone.m_dtMaxValue = this.m_dtMaxValue;
             clone.AttributeName = this.AttributeName;
             clone.Value = this.Value;
             clone.Nullable = this.Nullable;

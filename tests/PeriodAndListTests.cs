@@ -78,7 +78,7 @@ namespace Allador.Data.Common.Tests
             Assert.Equal(string.Empty, CListHelper.ListToString(new List<int>(), ','));
             Assert.Equal("a, b", CListHelper.ListToString(new List<string> { "a", "b" }, ','));
             Assert.Equal("x| y", CListHelper.ListToString(new Dictionary<string, string> { { "1", " x " }, { "2", "y" } }, '|'));
-            Assert.Equal("'a', 'b'", CListHelper.ListToQuotedString(new List<string> { "a", "b" }, ','));
+            Assert.Equal("'O''Neil', 'b'", CListHelper.ListToQuotedString(new List<string> { "O'Neil", "b" }, ','));
             Assert.Equal("4, 5", CListHelper.ArrayToString(new[] { 4, 5 }, ','));
 
             CDbKey[] keys = { new CDbKey(new CDbValueInt32("id", 8)), new CDbKey(new CDbValueInt32("id", 9)) };

@@ -88,6 +88,7 @@ namespace Allador.Data.Common.Tests
                 Assert.Equal(2.5, value.Value);
                 value.Precision = 3;
                 Assert.Equal("2.500", value.GetSqlString(Product.eMySql));
+                Assert.Equal("2.5", new CDbValue("Price", 2.5).GetSqlString(Product.eMySql));
             }
             finally
             {
@@ -100,6 +101,21 @@ namespace Allador.Data.Common.Tests
             Assert.False(new CDbValueDouble("r") { MaxValue = 1 }.TestString("1.5"));
             Assert.False(new CDbValueDouble("r").TestValue(DBNull.Value));
             Assert.Equal(1.004, (double)((CDbValueDouble)a.Clone()).Value);
+        }
+
+        [Fact]
+        public void Clone_KeepsBoundsLengthsAndFormat()
+        {
+            CDbValueDouble price = new CDbValueDouble("price", 1.25) { MinValue = 0, MaxValue = 10, Precision = 1, FormatString = "{0:f3}" };
+            CDbValueDouble priceCopy = (CDbValueDouble)price.Clone();
+            Assert.Equal((1, "{0:f3}", false, false), (priceCopy.Precision, priceCopy.FormatString, priceCopy.TestValue(11), priceCopy.TestValue(-1)));
+            Assert.False(((CDbValueBase)CDbValueFactory.CreateDbValue("qty", typeof(short), false, 12).Clone()).TestValue(40000));
+            Assert.False(((CDbValueBase)CDbValueFactory.CreateDbValue("count", typeof(uint), true).Clone()).TestValue(-1));
+
+            CDbValueString name = new CDbValueString("name", "abc") { MinLength = 2, MaxLength = 4 };
+            CDbValueString nameCopy = (CDbValueString)name.Clone();
+            Assert.Throws<ArgumentOutOfRangeException>(() => nameCopy.Value = "abcde");
+            Assert.False(nameCopy.TestString("a"));
         }
 
         [Fact]
@@ -218,7 +234,7 @@ namespace Allador.Data.Common.Tests
 
             CDbValueDateTime copy = (CDbValueDateTime)value.Clone();
             Assert.Equal((DtFormat.eShortDateTime, new DateTime(2026, 6, 30, 14, 15, 16)), (copy.DateTimeFormat, copy.AsNullableDateTime().Value));
-            Assert.Equal(DateTime.MaxValue, copy.MaxValue);
+            Assert.Equal(new DateTime(2026, 12, 31), copy.MaxValue);
         }
 
         [Fact]
@@ -235,12 +251,15 @@ namespace Allador.Data.Common.Tests
             Assert.Throws<FormatException>(() => number.Value = "x");
             number.Nullable = true;
             Assert.True(number.SetString(""));
-            Assert.Equal(("", "qty = null"), (number.GetString(), number.GetSqlWhereClause(Product.eMySql)));
+            Assert.Equal(("", "qty IS NULL"), (number.GetString(), number.GetSqlWhereClause(Product.eMySql)));
             Assert.Throws<NullReferenceException>(() => number.Value);
 
             CDbValue flag = new CDbValue("Flag", (object)true);
             Assert.Equal(("System.Boolean", "1"), (flag.DataType, flag.GetSqlString(Product.eSqlServer)));
             Assert.True(flag.SetString("0"));
+            Assert.Equal(false, flag.Value);
+            Assert.True(flag.SetString("True"));
+            Assert.True(flag.SetString("False"));
             Assert.Equal(false, flag.Value);
             flag.Value = DBNull.Value;
             Assert.True(flag.IsNull);
