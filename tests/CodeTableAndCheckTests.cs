@@ -42,13 +42,20 @@ namespace Allador.Data.Common.Tests
             Assert.Equal((2, "Green"), (nValue, sText));
             Assert.False(manager.GetValueByKey("color", "blue", ref nValue));
             Assert.False(manager.GetLabelByValue("color", 7, ref sText));
-            Assert.Equal("grn, lime, red", manager.GetCodeList("color"));
+            Assert.Equal("'grn', 'lime', 'red'", manager.GetCodeList("color"));
+            int? nInList = null;
+            Assert.True(CDbHelper.ExecuteScalar(m_db.Factory, "SELECT COUNT(*) FROM c_color WHERE code IN (" + manager.GetCodeList("color") + ")", ref nInList));
+            Assert.Equal(3, nInList);
             Assert.Equal(3, manager.GetCodetableCache("color").GetCodeTableEntries().Count);
 
             int nCaches = 0;
             foreach (CCodeTableCache cache in manager)
                 nCaches += cache.CodeTableName == "color" ? 1 : 0;
             Assert.Equal(1, nCaches);
+            foreach (CCodeTableCache cache in manager)
+                foreach (CCodeTableCache inner in manager)
+                    nCaches++;
+            Assert.Equal(2, nCaches);
 
             ArgumentException error = Assert.Throws<ArgumentException>(() => manager.GetLabelByKey("size", "xl", ref sText));
             Assert.Equal("Unknown code table: size", error.Message);

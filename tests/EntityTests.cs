@@ -55,6 +55,18 @@ namespace Allador.Data.Common.Tests
         }
     }
 
+    public class TNote : CEntityBase
+    {
+        public TNote()
+            : base("e_note", "note_id", new CDbColumnDescriptorBase[] {
+                new CDbColumnDescriptorInt32("note_id", ColumnType.ePrimaryKey, 1, null, null),
+                new CDbColumnDescriptorString("text", ColumnType.eRequired, 1, 20, null),
+                new CDbColumnDescriptorDateTime("created", ColumnType.eNullable, null, null, null) })
+        {
+            InsertionDateAttribute = "created";
+        }
+    }
+
     [Collection("Database")]
     public class EntityTests
     {
@@ -63,7 +75,8 @@ namespace Allador.Data.Common.Tests
         public EntityTests(DatabaseFixture db)
         {
             m_db = db;
-            m_db.Execute("DROP TABLE IF EXISTS e_order, e_order_line",
+            m_db.Execute("DROP TABLE IF EXISTS e_order, e_order_line, e_note",
+                         "CREATE TABLE e_note (note_id INT PRIMARY KEY, text VARCHAR(20) NOT NULL, created DATETIME DEFAULT CURRENT_TIMESTAMP)",
                          "CREATE TABLE e_order (ord_id INT PRIMARY KEY, customer VARCHAR(20) NOT NULL, discount DOUBLE, ins_dat DATETIME DEFAULT CURRENT_TIMESTAMP, mut_usr VARCHAR(80), mut_dat DATETIME)",
                          "CREATE TABLE e_order_line (line_id INT PRIMARY KEY, ord_id INT NOT NULL, article VARCHAR(20) NOT NULL, ins_dat DATETIME DEFAULT CURRENT_TIMESTAMP, mut_usr VARCHAR(80), mut_dat DATETIME)");
         }
@@ -148,6 +161,27 @@ namespace Allador.Data.Common.Tests
             TOrder keyless = new TOrder();
             keyless.SetValue("customer", "Nobody");
             Assert.False(keyless.Save(m_db.Factory, null, false));
+        }
+
+        [Fact]
+        public void IsNew_ReadsTheConfiguredInsertionDate()
+        {
+            TNote note = new TNote();
+            note.SetValue("note_id", "1");
+            note.SetValue("text", "call back");
+            Assert.True(note.IsNew);
+            Assert.True(note.Save(m_db.Factory, null, false));
+            Assert.Equal(new List<int> { 1 }, CDbHelper.ReadInt32List(m_db.Factory, "SELECT note_id FROM e_note"));
+            Assert.True(note.SelectDb(m_db.Factory));
+            Assert.False(note.IsNew);
+        }
+
+        [Fact]
+        public void AllocateFromDbValue_KeepsTheDateTimeFormat()
+        {
+            CDbValueDateTime stamp = new CDbValueDateTime("stamp") { DateTimeFormat = DtFormat.eShortDateTime };
+            CDbRow row = CDbColumnDescriptorBase.CreateDbRow(new[] { CDbColumnDescriptorBase.AllocateFromDbValue(stamp, false) });
+            Assert.Equal(DtFormat.eShortDateTime, ((CDbValueDateTime)row.GetDbValue("stamp")).DateTimeFormat);
         }
 
         [Fact]

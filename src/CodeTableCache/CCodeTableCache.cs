@@ -17,7 +17,7 @@ namespace Allador.Data.Common.CodeTableCache
     #region Members -> Properties
 
     /// <summary>
-    /// Contains values like: "(com_eml, mes_eml)" to be used in an SQL "IN" clause.
+    /// Contains values like: "'com_eml', 'mes_eml'" to be used in an SQL "IN" clause.
     /// </summary>
     private string m_sCodeList = string.Empty; 
     public string CodeList
@@ -224,8 +224,9 @@ namespace Allador.Data.Common.CodeTableCache
       m_sCodeList = string.Empty;
       foreach (var cte in CodeTableEntries)
       {
-        // Codes are joined unquoted. Codes a and b give "a, b", and no codes give an empty string.
-        m_sCodeList = m_sCodeList + @", " + cte.Key;
+        // Codes are joined as quoted literals. Codes a and b give "'a', 'b'", and no codes give an
+        // empty string.
+        m_sCodeList = m_sCodeList + @", '" + cte.Key.Replace("'", "''") + "'";
       }
 
       if (m_sCodeList.Length > 2)
@@ -340,9 +341,8 @@ namespace Allador.Data.Common.CodeTableCache
 
     public System.Collections.IEnumerator GetEnumerator()
     {
-      // Returns the manager itself, so all enumerations share one position. The position is never
-      // reset automatically, so a second foreach yields nothing until Reset is called.
-      return ((System.Collections.IEnumerator)(this));
+      // Each enumeration gets its own position, so loops can be repeated and nested.
+      return m_CodeTableCaches.GetEnumerator();
     }
 
     #endregion

@@ -117,9 +117,8 @@ namespace Allador.Data.Common.Entities
             else if (dbValue is CDbValueDateTime)
             {
                 CDbValueDateTime dateTimeValue = (CDbValueDateTime)dbValue;
-                // Only the range is carried over. The date time format falls back to the enum's
-                // default member because this constructor does not take one.
-                ro_columnDescriptor = new CDbColumnDescriptorDateTime(dbValue.AttributeName, columnType, dateTimeValue.MinValue, dateTimeValue.MaxValue, null);
+                // The range and the date time format are carried over.
+                ro_columnDescriptor = new CDbColumnDescriptorDateTime(dbValue.AttributeName, columnType, dateTimeValue.MinValue, dateTimeValue.MaxValue, null, dateTimeValue.DateTimeFormat);
             }
             else if (dbValue is CDbValueDouble)
             {

@@ -83,9 +83,9 @@ namespace Allador.Data.Common.Entities
       get {
           // When the row has this column, a null insertion date alone decides newness. Only rows
           // without the column fall back to a null key.
-          if (m_dbRow.ContainsAttribute("ins_dat"))
+          if (m_dbRow.ContainsAttribute(InsertionDateAttribute))
           {
-              return GetDbValue("ins_dat").IsNull;
+              return GetDbValue(InsertionDateAttribute).IsNull;
           }
           else
           {
