@@ -316,9 +316,14 @@ namespace Allador.Data.Common
                         commandGetNextValue.Parameters.Add(parameterNextValue);
                         commandGetNextValue.Connection.Open();
 
-                        commandGetNextValue.ExecuteNonQuery();
-
-                        commandGetNextValue.Connection.Close();
+                        try
+                        {
+                            commandGetNextValue.ExecuteNonQuery();
+                        }
+                        finally
+                        {
+                            commandGetNextValue.Connection.Close();
+                        }
 
                         // The output parameter is only read after ExecuteNonQuery has run, since
                         // the procedure sets it during execution.
@@ -352,9 +357,14 @@ namespace Allador.Data.Common
                         commandGetNextValue.Parameters.Add(parameterNextValue);
                         commandGetNextValue.Connection.Open();
 
-                        commandGetNextValue.ExecuteNonQuery();
-
-                        commandGetNextValue.Connection.Close();
+                        try
+                        {
+                            commandGetNextValue.ExecuteNonQuery();
+                        }
+                        finally
+                        {
+                            commandGetNextValue.Connection.Close();
+                        }
 
                         dbValueBase.Value = parameterNextValue.Value;
                         bRetVal = true;

@@ -20,6 +20,7 @@ namespace Allador.Data.Common {
         public virtual bool IsRoleMember(String sUsername, String sRolename, CDbObjectFactory dbObjectFactory) {
             bool bResult = false;
             String sQuery = String.Empty;
+            DbCommand dbCommand = null;
 
             try {
                 if (dbObjectFactory.Database == CDbObjectFactory.DatabaseProduct.eSqlServer) {
@@ -76,23 +77,24 @@ namespace Allador.Data.Common {
                     throw new NotImplementedException(Properties.Resources.IDS_DB_NOT_SUPPORTED);
                 }
 
-                DbCommand dbCommand = dbObjectFactory.CreateCommand(sQuery);
+                dbCommand = dbObjectFactory.CreateCommand(sQuery);
 
-                // The connection is only closed on success. If ExecuteScalar throws, nothing here
-                // closes it.
+                // The connection is closed in finally, also when ExecuteScalar throws.
                 dbCommand.Connection.Open();
 
                 // On SQL Server, IS_MEMBER returns null for an unknown role. ISNULL maps that to
                 // 0, so Convert.ToInt32 never sees DBNull.
                 int iResult = Convert.ToInt32(dbCommand.ExecuteScalar());
 
-                dbCommand.Connection.Close();
-
                 bResult = iResult > 0;
             } catch (DbException e) {
                 CTrace.TraceException(e.StackTrace, e.Message, sQuery);
             } catch (Exception ex) {
                 CTrace.TraceException(ex.StackTrace, ex.Message, String.Empty);
+            } finally {
+                if (dbCommand != null) {
+                    dbCommand.Connection.Close();
+                }
             }
 
             return bResult;
@@ -227,6 +229,7 @@ namespace Allador.Data.Common {
         public virtual bool HasObjectPermission(String sObjectName, String sSqlPermission, CDbObjectFactory dbObjectFactory) {
             String sQuery = String.Empty;
             bool bResult = false;
+            DbCommand dbCommand = null;
 
             try {
                 // subentity_name = '' keeps only object-level rows and drops column-level grants.
@@ -258,19 +261,21 @@ namespace Allador.Data.Common {
 
                 // Any other product leaves sQuery empty. The command then fails, is traced, and
                 // the result is false.
-                DbCommand dbCommand = dbObjectFactory.CreateCommand(sQuery);
+                dbCommand = dbObjectFactory.CreateCommand(sQuery);
 
                 dbCommand.Connection.Open();
 
                 int iResult = Convert.ToInt32(dbCommand.ExecuteScalar());
-
-                dbCommand.Connection.Close();
 
                 bResult = iResult > 0;
             } catch (DbException e) {
                 CTrace.TraceException(e.StackTrace, e.Message, sQuery);
             } catch (Exception ex) {
                 CTrace.TraceException(ex.StackTrace, ex.Message, String.Empty);
+            } finally {
+                if (dbCommand != null) {
+                    dbCommand.Connection.Close();
+                }
             }
 
             return bResult;

@@ -355,7 +355,7 @@ using Properties = Allador.Data.Common.Properties;
         /// date-time format so that the comparison in IsLocked matches stored values.
         /// </summary>
         public void EnableOptimisticLocking(String sUserAttribute, String sDateAttribute) {
-            if (!ContainsAttribute(sDateAttribute))
+            if (!ContainsAttribute(sDateAttribute.ToLower()))
             {
                 CDbValueDateTime dbValue = (CDbValueDateTime)AddDataElement(sDateAttribute, typeof(DateTime), true);
                 dbValue.DateTimeFormat = CDbValueDateTime.DtFormat.eShortDateTimeExact;
@@ -368,8 +368,9 @@ using Properties = Allador.Data.Common.Properties;
                 
 
             m_bOptimisticLocking = true;
-            m_sUserAttribute = sUserAttribute;
-            m_sDateAttribute = sDateAttribute;
+            // Stored lowercased, as the names of the elements they are compared with.
+            m_sUserAttribute = sUserAttribute.ToLower();
+            m_sDateAttribute = sDateAttribute.ToLower();
         }
 
         /// <summary>
@@ -415,12 +416,14 @@ using Properties = Allador.Data.Common.Properties;
                     dbCommand.Connection.Open();
                 }
 
-                Object oExists = dbCommand.ExecuteScalar();
-
-                if (dbTransaction == null) {
-                    // If ExecuteScalar throws, this line is skipped and the connection stays open,
-                    // because this method has no try block.
-                    dbCommand.Connection.Close();
+                Object oExists;
+                try {
+                    oExists = dbCommand.ExecuteScalar();
+                } finally {
+                    // The connection opened here is closed even when ExecuteScalar throws.
+                    if (dbTransaction == null) {
+                        dbCommand.Connection.Close();
+                    }
                 }
 
                 bLocked = (Convert.ToInt32(oExists) > 0);
@@ -475,12 +478,13 @@ using Properties = Allador.Data.Common.Properties;
         public Boolean UpdateDb(DbTransaction dbTransaction) {
             Boolean bSuccess = false;
             String sQuery = String.Empty;
+            DbCommand dbCommand = null;
 
             try {
                 if (m_DbObjectFactory != null) {
                     sQuery = GetUpdateStatement();
 
-                    DbCommand dbCommand = m_DbObjectFactory.CreateCommand(sQuery);
+                    dbCommand = m_DbObjectFactory.CreateCommand(sQuery);
 
                     if (dbTransaction != null) {
                         dbCommand.Connection = dbTransaction.Connection;
@@ -492,10 +496,6 @@ using Properties = Allador.Data.Common.Properties;
                     // Zero affected rows still counts as success.
                     dbCommand.ExecuteNonQuery();
 
-                    if (dbTransaction == null) {
-                        dbCommand.Connection.Close();
-                    }
-
                     bSuccess = true;
                 } else {
                     throw new NullReferenceException(Properties.Resources.IDS_DBOBJECTFACTORY_IS_NULL);
@@ -504,6 +504,11 @@ using Properties = Allador.Data.Common.Properties;
                 CTrace.TraceException(e.StackTrace, e.Message, sQuery);
             } catch (Exception ex) {
                 CTrace.TraceException(ex.StackTrace, ex.Message, String.Empty);
+            } finally {
+                // Only a connection opened here is closed, also after a failed statement.
+                if ((dbTransaction == null) && (dbCommand != null) && (dbCommand.Connection != null)) {
+                    dbCommand.Connection.Close();
+                }
             }
 
             return bSuccess;
@@ -574,12 +579,13 @@ using Properties = Allador.Data.Common.Properties;
         public Boolean InsertDb(DbTransaction dbTransaction) {
             Boolean bSuccess = false;
             String sQuery = String.Empty;
+            DbCommand dbCommand = null;
 
             try {
                 if (m_DbObjectFactory != null) {
                     sQuery = GetInsertStatement();
 
-                    DbCommand dbCommand = m_DbObjectFactory.CreateCommand(sQuery);
+                    dbCommand = m_DbObjectFactory.CreateCommand(sQuery);
                     if (dbTransaction != null) {
                         dbCommand.Connection = dbTransaction.Connection;
                         dbCommand.Transaction = dbTransaction;
@@ -597,10 +603,6 @@ using Properties = Allador.Data.Common.Properties;
                         dbCommand.ExecuteNonQuery();
                     }
 
-                    if (dbTransaction == null) {
-                        dbCommand.Connection.Close();
-                    }
-
                     bSuccess = true;
                 } else {
                     throw new NullReferenceException(Properties.Resources.IDS_DBOBJECTFACTORY_IS_NULL);
@@ -609,6 +611,11 @@ using Properties = Allador.Data.Common.Properties;
                 CTrace.TraceException(e.StackTrace, e.Message, sQuery);
             } catch (Exception ex) {
                 CTrace.TraceException(ex.StackTrace, ex.Message, String.Empty);
+            } finally {
+                // Only a connection opened here is closed, also after a failed statement.
+                if ((dbTransaction == null) && (dbCommand != null) && (dbCommand.Connection != null)) {
+                    dbCommand.Connection.Close();
+                }
             }
 
             return bSuccess;
@@ -638,12 +645,13 @@ using Properties = Allador.Data.Common.Properties;
         public Boolean DeleteDb(DbTransaction dbTransaction) {
             Boolean bSuccess = false;
             String sQuery = String.Empty;
+            DbCommand dbCommand = null;
 
             try {
                 if (m_DbObjectFactory != null) {
                     sQuery = GetDeleteStatement();
 
-                    DbCommand dbCommand = m_DbObjectFactory.CreateCommand(sQuery);
+                    dbCommand = m_DbObjectFactory.CreateCommand(sQuery);
                     if (dbTransaction != null) {
                         dbCommand.Connection = dbTransaction.Connection;
                         dbCommand.Transaction = dbTransaction;
@@ -653,10 +661,6 @@ using Properties = Allador.Data.Common.Properties;
 
                     dbCommand.ExecuteNonQuery();
 
-                    if (dbTransaction == null) {
-                        dbCommand.Connection.Close();
-                    }
-
                     bSuccess = true;
                 } else {
                     throw new NullReferenceException(Properties.Resources.IDS_DBOBJECTFACTORY_IS_NULL);
@@ -665,6 +669,11 @@ using Properties = Allador.Data.Common.Properties;
                 CTrace.TraceException(e.StackTrace, e.Message, sQuery);
             } catch (Exception ex) {
                 CTrace.TraceException(ex.StackTrace, ex.Message, String.Empty);
+            } finally {
+                // Only a connection opened here is closed, also after a failed statement.
+                if ((dbTransaction == null) && (dbCommand != null) && (dbCommand.Connection != null)) {
+                    dbCommand.Connection.Close();
+                }
             }
 
             return bSuccess;

@@ -98,22 +98,28 @@ namespace Allador.Data.Common
             // m_bTestOk is only ever set to true here and is never reset.
             foreach (TableDescriptor tableDescr in m_TableDescriptorList)
             {
+                DbCommand schemaCommand = null;
                 try
                 {
                     DataTable schemaTable = new DataTable(tableDescr.m_sTableName);
                     // Only the key column is selected. FillSchema with SchemaType.Source reads
                     // column metadata without loading any rows, so the table exists if this
                     // succeeds.
-                    DbCommand schemaCommand = m_DbObjectFactory.CreateCommand("SELECT " + tableDescr.m_sKeyName + " FROM " + tableDescr.m_sTableName);
+                    schemaCommand = m_DbObjectFactory.CreateCommand("SELECT " + tableDescr.m_sKeyName + " FROM " + tableDescr.m_sTableName);
                     DbDataAdapter schemaQuery = m_DbObjectFactory.CreateDataAdapter(schemaCommand);
                     schemaCommand.Connection.Open();
                     schemaQuery.FillSchema(schemaTable, SchemaType.Source);
-                    schemaCommand.Connection.Close();
                     tableDescr.m_bTestOk = true;
                 }
                 catch
                 {
                     bError = true;
+                }
+                finally
+                {
+                    // The connection is closed for a missing table too.
+                    if (schemaCommand != null)
+                        schemaCommand.Connection.Close();
                 }
             }
             return !bError;

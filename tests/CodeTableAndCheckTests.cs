@@ -81,6 +81,13 @@ namespace Allador.Data.Common.Tests
 
             Assert.False(test.RunTest("Oracle.DataAccess.Client", DatabaseFixture.MySqlConnectionString));
             Assert.Equal("Database connectionERROR: Unsupported or unknown database provider class: 'Oracle.DataAccess.Client'\n", test.Message);
+
+            CDbTest oneConnection = new CDbTest();
+            TableDescriptor afterMissing = new TableDescriptor("c_color", "code");
+            oneConnection.AddTableDescriptor(missing);
+            oneConnection.AddTableDescriptor(afterMissing);
+            Assert.False(oneConnection.RunTest("MySql.Data.MySqlClient", DatabaseFixture.OneConnectionString));
+            Assert.True(afterMissing.m_bTestOk);
         }
 
         private class TAlwaysMember : CDbPermissionsImpl
@@ -104,6 +111,10 @@ namespace Allador.Data.Common.Tests
                 Assert.False(CDbPermissions.RevokeRole("allador", "reader", m_db.Factory));
                 Assert.Contains("is not a supported database adaptor.", trace.Text);
             }
+            CDbObjectFactory oneConnection = DatabaseFixture.OneConnectionFactory();
+            int? nColors = null;
+            Assert.False(CDbPermissions.HasObjectPermission("c_color", "SELECT", oneConnection));
+            Assert.True(CDbHelper.ExecuteScalar(oneConnection, "SELECT COUNT(*) FROM c_color", ref nColors));
             Assert.Equal("Username cannot be empty.",
                          Assert.Throws<ArgumentException>(() => CDbPermissions.GetUserRoles(new CDbObjectFactory())).Message);
 

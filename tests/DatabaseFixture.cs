@@ -21,12 +21,25 @@ namespace Allador.Data.Common.Tests
             Environment.GetEnvironmentVariable("ALLADOR_ODBC_CS")
             ?? "Driver={MariaDB Unicode};Server=127.0.0.1;Port=3307;Database=allador;User=allador;Password=allador";
 
+        /// <summary>
+        /// A pool of one connection that waits two seconds for it: a connection that a failing
+        /// call leaves open makes the next call on such a factory fail.
+        /// </summary>
+        public static readonly string OneConnectionString = MySqlConnectionString + ";Max Pool Size=1;Connection Timeout=2";
+
         public CDbObjectFactory Factory { get; } = new CDbObjectFactory();
 
         public DatabaseFixture()
         {
             RegisterMySql();
             Assert.True(Factory.Initialize("MySql.Data.MySqlClient", MySqlConnectionString), Factory.LastErrorMessage);
+        }
+
+        public static CDbObjectFactory OneConnectionFactory()
+        {
+            CDbObjectFactory factory = new CDbObjectFactory();
+            Assert.True(factory.Initialize("MySql.Data.MySqlClient", OneConnectionString), factory.LastErrorMessage);
+            return factory;
         }
 
         public static void RegisterMySql()

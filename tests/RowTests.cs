@@ -174,6 +174,32 @@ namespace Allador.Data.Common.Tests
 
             second.DisableOptimisticLocking();
             Assert.Contains("mut_usr = 'batch'", second.GetUpdateStatement());
+
+            CDbRow mixedCase = NewItem(m_db.Factory, 3);
+            mixedCase.AddDataElement("Mut_Usr", typeof(string), true);
+            mixedCase.AddDataElement("Mut_Dat", typeof(DateTime), true);
+            mixedCase.EnableOptimisticLocking("Mut_Usr", "Mut_Dat");
+            Assert.EndsWith("mut_usr = 'allador', mut_dat = CURRENT_TIMESTAMP WHERE r_item.id = 3", mixedCase.GetUpdateStatement());
+        }
+
+        [Fact]
+        public void FailingStatements_CloseTheConnectionTheyOpened()
+        {
+            Factory factory = DatabaseFixture.OneConnectionFactory();
+            CDbRow row = NewItem(factory, 4);
+            row.SetDbValue("name", "desk");
+            Assert.True(row.InsertDb());
+            CDbRow broken = NewItem(factory, 4);
+            broken.TableName = "r_none";
+            broken.EnableOptimisticLocking("mut_usr", "mut_dat");
+
+            foreach (Func<bool> failing in new Func<bool>[] { broken.InsertDb, broken.UpdateDb, broken.DeleteDb })
+            {
+                Assert.False(failing());
+                Assert.True(row.SelectDb());
+            }
+            Assert.ThrowsAny<DbException>(() => broken.IsLocked());
+            Assert.True(row.SelectDb());
         }
 
         [Fact]
