@@ -39,7 +39,8 @@ namespace Allador.Data.Common {
         /// <summary>
         /// Connection, Parameters, Transaction, CreateParameter, Dispose and ExecuteReader are
         /// declared with new. They run only when the caller holds a CDbCommand reference; through a
-        /// DbCommand reference, the base class members run instead.
+        /// DbCommand reference, the base class members run instead, and the base Dispose reaches
+        /// the wrapped command through Dispose(bool).
         /// </summary>
         public new DbConnection Connection {
             get { return m_dbCommand.Connection; }
@@ -74,11 +75,17 @@ namespace Allador.Data.Common {
         }
 
         /// <summary>
-        /// A using block or a DbCommand reference calls the base Dispose, and this method is
-        /// skipped.
+        /// A using block or a DbCommand reference calls the base Dispose, which disposes the
+        /// wrapped command through Dispose(bool) below.
         /// </summary>
         public new void Dispose() {
             m_dbCommand.Dispose();
+        }
+
+        protected override void Dispose(bool disposing) {
+            if (disposing)
+                m_dbCommand.Dispose();
+            base.Dispose(disposing);
         }
 
         public override Int32 ExecuteNonQuery() {

@@ -176,6 +176,13 @@ namespace Allador.Data.Common.Tests
             }
             Assert.ThrowsAny<DbException>(() => ((DbCommand)command).ExecuteReader());
             command.Connection.Close();
+
+            bool bDisposed = false;
+            command.DbCommand.Disposed += delegate { bDisposed = true; };
+            using (DbCommand disposable = command)
+            {
+            }
+            Assert.True(bDisposed);
         }
 
         [Fact]
