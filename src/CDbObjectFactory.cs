@@ -1043,9 +1043,9 @@ namespace Allador.Data.Common
             DbConnectionStringBuilder dbConnString = new DbConnectionStringBuilder();
             dbConnString.ConnectionString = m_sConnectionString;
 
-            // Only the presence of the key is checked, so "Integrated Security=false" still
-            // reports Windows authentication.
-            if (dbConnString.ContainsKey("Integrated Security"))
+            // "Integrated Security=false" or "=no" keeps database authentication.
+            String sIntegratedSecurity = dbConnString.ContainsKey("Integrated Security") ? dbConnString["Integrated Security"].ToString().Trim().ToLower() : "false";
+            if (sIntegratedSecurity != "false" && sIntegratedSecurity != "no")
                 eRitorno = eAuthentificationMethod.eWindowsAuthentification;
 
             return eRitorno;
@@ -1063,9 +1063,9 @@ namespace Allador.Data.Common
                 DbConnectionStringBuilder dbConnString = new DbConnectionStringBuilder();
                 dbConnString.ConnectionString = m_sConnectionString;
 
-                // With Integrated Security present, the current Windows identity is returned even
-                // if a User ID is also in the string; as above, the key's value is not read.
-                if (dbConnString.ContainsKey("Integrated Security"))
+                // With Windows authentication, the current Windows identity is returned even if a
+                // User ID is also in the string.
+                if (GetAuthentificationMethod() == eAuthentificationMethod.eWindowsAuthentification)
                     sRitorno = WindowsIdentity.GetCurrent().Name;
                 else if (dbConnString.ContainsKey("User ID"))
                     sRitorno = (string)dbConnString["User ID"];
