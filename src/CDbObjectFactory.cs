@@ -854,9 +854,6 @@ namespace Allador.Data.Common
         /// <returns>An object derived from DbConnectionStringBuilder.</returns>
         public DbConnectionStringBuilder CreateConnectionStringBuilder()
         {
-            // The builder created on this line is discarded; the returned builder comes from the
-            // call below.
-            DbProviderFactories.GetFactory(GetProviderNameFromClass(m_eProviderClass)).CreateConnectionStringBuilder();
             return CreateConnectionStringBuilder(m_eProviderClass);
         }
 

@@ -443,9 +443,9 @@ using Properties = Allador.Data.Common.Properties;
             if (m_bOptimisticLocking && (dbValue.AttributeName == m_sDateAttribute))
                 nameValue = dbValue.AttributeName + " = " + CDbObjectFactory.GetDbKeyword(CDbObjectFactory.DbKeyword.eCurrentTimestamp, DbObjectFactory.Database);
             else if (m_bOptimisticLocking && (dbValue.AttributeName == m_sUserAttribute) && !String.IsNullOrEmpty(m_sFixedUserName))
-                nameValue = dbValue.AttributeName + " = " + String.Format("{0}", CDbHelper.ToSqlString(DbObjectFactory, m_sFixedUserName));
+                nameValue = dbValue.AttributeName + " = " + CDbHelper.ToSqlString(DbObjectFactory, m_sFixedUserName);
             else if (m_bOptimisticLocking && (dbValue.AttributeName == m_sUserAttribute))
-                nameValue = dbValue.AttributeName + " = " + String.Format("{0}", CDbHelper.ToSqlString(DbObjectFactory, DbObjectFactory.Username));
+                nameValue = dbValue.AttributeName + " = " + CDbHelper.ToSqlString(DbObjectFactory, DbObjectFactory.Username);
             else
                 nameValue = dbValue.AttributeName + " = " + dbValue.GetSqlString(DbObjectFactory.Database);
 

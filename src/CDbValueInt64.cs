@@ -217,7 +217,7 @@ namespace Allador.Data.Common
 
 			// Two invalid values compare equal; a valid value never equals an invalid one.
 			if (!IsValid || !other.IsValid)
-				return (bool) (!IsValid && !other.IsValid);
+				return !IsValid && !other.IsValid;
 
 			if (m_Value == null || other.m_Value == null)
 				return (m_Value == null) && (other.m_Value == null);

@@ -78,7 +78,7 @@ namespace Allador.Data.Common.CodeTableCache
       }
       catch (DbException dbException)
       {
-        CTrace.TraceException((Exception)dbException, sSelectCommand);
+        CTrace.TraceException(dbException, sSelectCommand);
       }
       catch (Exception exception)
       {
