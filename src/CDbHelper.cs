@@ -643,11 +643,10 @@ namespace Allador.Data.Common {
 
                 nsRet = new List<KeyValuePair<int, string>>();
                 while (dbDataReader.Read()) {
-                    KeyValuePair<int, string> kvpt =
+                    nsRet.Add(
                         new KeyValuePair<int, string>(
                             dbDataReader.GetInt32(0), 
-                            dbDataReader.IsDBNull(1) ? string.Empty : dbDataReader.GetString(1));
-                    nsRet.Add(kvpt);
+                            dbDataReader.IsDBNull(1) ? string.Empty : dbDataReader.GetString(1)));
                 }
 
             } catch (DbException ex) {

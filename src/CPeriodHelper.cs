@@ -121,8 +121,7 @@ namespace Allador.Data.Common
 			{
 				case ePeriod.eLastHour:
                     // The hour window is one millisecond short of sixty minutes.
-                    TimeSpan last_hour = new TimeSpan(0, 0, 59, 59, 999);
-					dateFrom = dateReference - last_hour;
+					dateFrom = dateReference - new TimeSpan(0, 0, 59, 59, 999);
 					dateTo = dateReference;
 					break;
 				case ePeriod.eToday:
@@ -131,21 +130,18 @@ namespace Allador.Data.Common
 					break;
 				case ePeriod.eYesterday:
 					dateFrom = new DateTime(dateReference.Year, dateReference.Month, dateReference.Day, 0, 0, 0, 0) - new TimeSpan(1, 0, 0, 0, 0);
-                    TimeSpan one_day_less_miliseconds = new TimeSpan(0, 23, 59, 59, 999);
-                    dateTo = dateFrom + one_day_less_miliseconds;
+                    dateTo = dateFrom + new TimeSpan(0, 23, 59, 59, 999);
 					break;
 				case ePeriod.eThisWeek:
 					// (DayOfWeek + 6) % 7 counts days since Monday, so weeks start on Monday; for
 					// example, Sunday (0) gives 6 and Wednesday (3) gives 2.
 					dateFrom = new DateTime(dateReference.Year, dateReference.Month, dateReference.Day, 0, 0, 0, 0) - new TimeSpan(((int) dateReference.DayOfWeek + 6) % 7, 0, 0, 0);
-                    TimeSpan one_week_less_miliseconds = new TimeSpan(6, 23, 59, 59, 999);
-                    dateTo = dateFrom + one_week_less_miliseconds;
+                    dateTo = dateFrom + new TimeSpan(6, 23, 59, 59, 999);
 					break;
 				case ePeriod.eLastWeek:
 					// Seven more days are subtracted to reach the Monday of the previous week.
 					dateFrom = new DateTime(dateReference.Year, dateReference.Month, dateReference.Day, 0, 0, 0, 0) - new TimeSpan(((int) dateReference.DayOfWeek + 6) % 7 + 7, 0, 0, 0);
-                    TimeSpan one_week_less_miliseconds_2 = new TimeSpan(6, 23, 59, 59, 999);
-                    dateTo = dateFrom + one_week_less_miliseconds_2;
+                    dateTo = dateFrom + new TimeSpan(6, 23, 59, 59, 999);
 					break;
 				case ePeriod.eThisMonth:
 					dateFrom = new DateTime(dateReference.Year, dateReference.Month, 1, 0, 0, 0, 0);
@@ -179,17 +175,14 @@ namespace Allador.Data.Common
 					dateTo = new DateTime(2999, 12, 31, 23, 59, 59, 999);
 					break;
 				case ePeriod.eTomorrow:
-                    TimeSpan one_day_miliseconds = new TimeSpan(1, 0, 0, 0, 0);
-					dateFrom = new DateTime(dateReference.Year, dateReference.Month, dateReference.Day, 0, 0, 0, 0) + one_day_miliseconds;
-                    TimeSpan one_day_less_miliseconds_2 = new TimeSpan(0, 23, 59, 59, 999);
-                    dateTo = dateFrom + one_day_less_miliseconds_2;
+					dateFrom = new DateTime(dateReference.Year, dateReference.Month, dateReference.Day, 0, 0, 0, 0) + new TimeSpan(1, 0, 0, 0, 0);
+                    dateTo = dateFrom + new TimeSpan(0, 23, 59, 59, 999);
 					break;
 				case ePeriod.eNextWeek:
 					// Days until next Monday, from 1 to 7; for example, on Sunday this gives 1 and
 					// on Monday it gives 7.
 					dateFrom = new DateTime(dateReference.Year, dateReference.Month, dateReference.Day, 0, 0, 0, 0) + new TimeSpan(7 - ((int) dateReference.DayOfWeek + 6) % 7, 0, 0, 0);
-                    TimeSpan one_week_less_miliseconds_3 = new TimeSpan(6, 23, 59, 59, 999);
-                    dateTo = dateFrom + one_week_less_miliseconds_3;
+                    dateTo = dateFrom + new TimeSpan(6, 23, 59, 59, 999);
 					break;
 				case ePeriod.eNextMonth:
 					int currYear = dateReference.Year;
@@ -210,8 +203,7 @@ namespace Allador.Data.Common
 					dateTo = new DateTime(dateReference.Year + 1, 12, 31, 23, 59, 59, 999);
 					break;
 				case ePeriod.eFuture:
-                    TimeSpan one_day_miliseconds_2 = new TimeSpan(1, 0, 0, 0, 0);
-					dateFrom = new DateTime(dateReference.Year, dateReference.Month, dateReference.Day, 0, 0, 0, 0) + one_day_miliseconds_2;
+					dateFrom = new DateTime(dateReference.Year, dateReference.Month, dateReference.Day, 0, 0, 0, 0) + new TimeSpan(1, 0, 0, 0, 0);
 					// The future starts at midnight tomorrow and is open-ended.
 					dateTo = DateTime.MaxValue;
 					break;
