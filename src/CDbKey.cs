@@ -139,15 +139,15 @@ namespace Allador.Data.Common
                 CDbValueBase dbValue = kvp.Value;
                 // A name that already has a dot is used as given. For example, "Id" with table
                 // "Orders" gives "Orders.Id", while "o.Id" stays "o.Id".
-                string sQuanlifiedName = dbValue.AttributeName.Contains(".") ? dbValue.AttributeName : sTableName + "." + dbValue.AttributeName;
+                string sQualifiedName = dbValue.AttributeName.Contains(".") ? dbValue.AttributeName : sTableName + "." + dbValue.AttributeName;
 
                 if (sWhere == string.Empty)
                 {
-                    sWhere = sWhere + sQuanlifiedName + " = " + dbValue.GetSqlString(dbProduct);
+                    sWhere = sWhere + sQualifiedName + " = " + dbValue.GetSqlString(dbProduct);
                 }
                 else
                 {
-                    sWhere = sWhere + " AND " + sQuanlifiedName + " = " + dbValue.GetSqlString(dbProduct);
+                    sWhere = sWhere + " AND " + sQualifiedName + " = " + dbValue.GetSqlString(dbProduct);
                 }
             }
             return sWhere;
